@@ -17,7 +17,7 @@ namespace Domino
 		
 		public static string GetProductZipFile(Uri uri, string product_id, Version version)
         {
-            return Path.Combine(uri.LocalPath, "products", product_id, CONST.FILE_NAME.ProductZipFile(product_id, version));
+            return Path.Combine(uri.LocalPath, "products", product_id, LOCATION.FILE_NAME.PRODUCT_RELEASE(product_id, version));
         }
 		
         public static string ProductsPath(Uri uri, params string[] paths)
