@@ -227,7 +227,7 @@ namespace Domino
                     break;
 			}
         }
-        public static string ResourceID(ResourceType type, string name) { return String.IsNullOrWhiteSpace(name) ? TypeToString(type) : String.Format("{0}:{1}", TypeToString(type), name); }
+        public static string ResourceID(ResourceType type, string name) { return String.IsNullOrWhiteSpace(name) ? TypeToString(type) : String.Format("{0}:{1}", TypeToString(type), name.ToLower()); }
         public static string TypeToString(ResourceType type)
         {
             switch (type)

@@ -317,7 +317,7 @@ namespace Domino
 
         public void AddResource(ResourceInfo resource)
         {
-            Resources.Add(resource.ID, resource);
+            Resources[resource.ID] = resource;
         }
 
         public void RemoveResource(ResourceType type, string name)

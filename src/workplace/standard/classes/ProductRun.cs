@@ -56,6 +56,7 @@ namespace Domino
 			try
 			{
 				if (database == null) throw new Exception("Не доступно описание сервера");
+				Directory.CreateDirectory(dbase_folder);
 				string name_contence = Path.Combine(dbase_folder, "Contence");
 				string name_contence_b = Path.Combine(dbase_folder, "Contence.b");
 				string[] contence = new string[] 
@@ -123,7 +124,7 @@ namespace Domino
 			WriteHaspIni(domino_folder);
 			WriteSft(domino_folder);
 			CreateDatabaseProjectContainer(project_folder, database_id, false);
-			string exe = "\"" + Path.Combine(domino_folder, "domino8.exe") + "\"";
+			string exe = Path.Combine(domino_folder, "domino8.exe");
 			ProcessStartInfo p = new ProcessStartInfo(exe);
 			p.UseShellExecute = false; 
 			p.Arguments = string.Format("\"{0}\"", project_folder);
@@ -152,7 +153,7 @@ namespace Domino
 			WriteHaspIni(domino_folder);
 			WriteSft(domino_folder);
 			ProcessStartInfo p = new ProcessStartInfo();
-			p.FileName = "\"" + Path.Combine(domino_folder, "domino8.exe") + "\"";
+			p.FileName = Path.Combine(domino_folder, "domino8.exe");
 			p.Arguments = string.Format("\"{0}\"", project_folder);
 			if (prj_edit) p.Arguments += " /prjedit";
 			p.WorkingDirectory = Workplace.DIRECTORY.HOME;
@@ -171,11 +172,11 @@ namespace Domino
 			WriteHaspIni(exe_folder);
 			WriteSft(exe_folder);
 			ProcessStartInfo p = new ProcessStartInfo();
-			p.FileName = "\"" + Path.Combine(exe_folder, ProgramFileName) + "\"";
+			p.FileName = Path.Combine(exe_folder, ProgramFileName);
 			p.UseShellExecute = false;
 			if (ProgramFileName == "domino77.exe")
 			{
-				p.Arguments = string.Format("sw.ini={0}\\root.ini", Path.Combine(draft_folder, "project"));
+				p.Arguments = string.Format("sw.ini={0}", Path.Combine(draft_folder, "project", "root.ini"));
 				p.WorkingDirectory = exe_folder;
 			}
 			else
@@ -224,7 +225,7 @@ namespace Domino
 						p.WorkingDirectory = Workplace.DIRECTORY.HOME;
 						break;
 					case "domino77.exe":
-						p.Arguments = string.Format("sw.ini={0}\\root.ini", Path.Combine(release_folder, "project"));
+						p.Arguments = string.Format("sw.ini={0}", Path.Combine(release_folder, "project", "root.ini"));
 						p.WorkingDirectory = exe_folder;
 						break;
 					default:
@@ -232,7 +233,7 @@ namespace Domino
 						p.WorkingDirectory = Workplace.DIRECTORY.HOME;
 						break;
 				}
-				p.FileName = "\"" + exe + "\"";
+				p.FileName = exe;
 				return Process.Start(p);
 			}   
 			catch (Exception e)
