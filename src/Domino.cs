@@ -285,25 +285,19 @@ namespace Domino
         public ResourcesInfo(Uri uri, string company)
             : base(Resource.GetPath(uri, "company", company), "resources.xml", "resources")
         {
-			DatabaseScheme = string.Empty;
-			ClockFrequency = Workplace.DefaultClockFrequency;
         }
 		
         public ResourcesInfo(Uri uri, string company, int node)
             : base(Resource.GetPath(uri, "company", company, "Exchange", CONST.DIRECTORY_NAME.Node(node)), "resources.xml", "resources")
         {
-            DatabaseScheme = string.Empty;
-            ClockFrequency = Workplace.DefaultClockFrequency;
         }
         public ResourcesInfo(DirectoryInfo dir)
             : base(dir.FullName, "resources.xml", "resources")
         {
-            DatabaseScheme = string.Empty;
-            ClockFrequency = Workplace.DefaultClockFrequency;
         }
 
-        public string DatabaseScheme { get; set; }
-        public TimeSpan ClockFrequency { get; set; }
+        public string DatabaseScheme { get; set; } = string.Empty;
+        public TimeSpan ClockFrequency { get; set; } = Workplace.DefaultClockFrequency;
 		
         public Dictionary<string, ResourceInfo> Resources = new Dictionary<string, ResourceInfo>();
         public void AddResource(ResourceInfo resource)
