@@ -32,7 +32,9 @@ namespace Domino.Tests
                 string project = args.Trim('"', ' ').Replace("\" /prjedit", "");
                 Assert.EndsWith(" /prjedit", args);
                 Assert.Equal("runp", Path.GetFileName(project));
-                Assert.Contains(":1638483[1] v=SCH1", File.ReadAllText(Path.Combine(project, "DataBase", "Contence")));
+                string contence = File.ReadAllText(Path.Combine(project, "DataBase", "Contence"));
+                Assert.Contains(":28[1] v=\"dbhost:1521/orcl\"", contence);
+                Assert.Contains(":1638483[1] v=SCH1", contence);
             }
         }
 
@@ -45,6 +47,23 @@ namespace Domino.Tests
             string args = Started(RUN.RunProductVersion("d77", draft, null));
 
             Assert.Equal("sw.ini=" + Path.Combine(Workplace.DIRECTORY.PRODUCT_VERSION("d77", draft), "project", "root.ini"), args);
+        }
+    
+        [Fact]
+        public void NoHaspOrDatabaseThrows()
+        {
+            string folder = Storage.At("nohasp");
+            Directory.CreateDirectory(folder);
+            Workplace.Info.SetString("Company", "nohasp");
+            try
+            {
+                Assert.Contains("nethasp.ini", Assert.Throws<Exception>(() => RUN.WriteHaspIni(folder)).Message);
+            }
+            finally
+            {
+                Workplace.Info.SetString("Company", "comp");
+            }
+            Assert.Contains("Не доступно описание сервера", Assert.Throws<Exception>(() => RUN.CreateDatabaseProjectContainer(folder, null, true)).Message);
         }
     }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using Domino;
 using Xunit;
 
@@ -58,6 +60,26 @@ namespace Domino.Tests
             Write(folder + draft + "/version.info.xml", "<version.info domino=\"" + DominoRelease + "\" version=\"" + draft + "\" product=\"" + product_id + "\" />");
             Write(folder + draft + "/project/" + product_id + "/main.prj", product_id);
             return draft;
+        }
+
+        /// <summary>Выполняет показ окна; таймер закрывает открытые окна и возвращает их текст</summary>
+        public static string Shown(Action show)
+        {
+            string text = "";
+            using (Timer timer = new Timer { Interval = 300 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        text += form.GetType().Name + ": " + form.Text + "\n" + string.Join("\n", form.Controls.Cast<Control>().Select(c => c is WebBrowser ? ((WebBrowser)c).DocumentText : c.Text));
+                        form.Close();
+                    }
+                };
+                timer.Start();
+                show();
+            }
+            return text;
         }
     }
 }
