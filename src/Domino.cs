@@ -172,7 +172,7 @@ namespace Domino
             Type = resource.Type;
             Name = resource.Name;
             Description = resource.Description;
-            uri_builder = resource.uri_builder;
+            uri_builder = new UriBuilder(resource.uri_builder.Uri);
             ID = resource.ID;
         }
 

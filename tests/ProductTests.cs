@@ -56,6 +56,8 @@ namespace Domino.Tests
             Assert.Equal("chg.8.1.5", records[1].ObjectName);
             Assert.Equal("wp1", records[1].WorkplaceName);
             Assert.Equal("второе", version.ChangeInfo.Description);
+            Version release = CREATE.CreateNextRelease("chg", draft, "");
+            Assert.Equal(2, new Protocol(LOCATION.FILE.PRODUCT_RELEASE("chg", release), Storage.At("chg"), "Changes").Records().Count());
         }
 
         [Fact]

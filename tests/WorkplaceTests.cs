@@ -50,6 +50,8 @@ namespace Domino.Tests
             Assert.Equal(TimeSpan.FromMinutes(5), read.ClockFrequency);
             Assert.Equal(new Uri("oracledb://srv:1521/orcl"), read.GetResourceUri(ResourceType.Server));
             Assert.Equal(new Uri("tcp://host1/"), read.GetResourceUri(ResourceType.Host, "main"));
+            new ResourceInfo(read.GetResource(ResourceType.Host, "main")).Host = "host2";
+            Assert.Equal(new Uri("tcp://host1/"), read.GetResourceUri(ResourceType.Host, "main"));
             Assert.Equal("node-hasp", new ResourcesInfo(uri, "res", 1).GetResourceUri(ResourceType.Hasp).Host);
             Assert.True(Resource.ExistsNodes_with_Resources(uri, new CompanyInfo("Res")));
             Assert.True(Resource.ExistsNodes_with_InitFile(uri, new CompanyInfo("Res")));

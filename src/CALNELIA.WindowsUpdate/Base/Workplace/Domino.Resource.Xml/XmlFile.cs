@@ -29,7 +29,7 @@ namespace Domino
         public XmlFile(string source, string directory, string filename, string header)
             : base(header)
         {
-            this.FileName = filename;
+            this.FileName = filename.ToLower();
             this.File = new FileInfo(Path.Combine(directory, filename));
             if(File.Exists == false) ExtractFileFormSource(source);
             this.Read_From_File(this.File.FullName, false);

@@ -21,7 +21,7 @@ namespace Domino
             {
                 foreach (ZipStorer.ZipFileEntry entry in zip.ReadCentralDir())
                 {
-                    if (entry.FilenameInZip.ToLower() == filename)
+                    if (entry.FilenameInZip.ToLower() == filename.ToLower())
                     {
                         zip.ExtractFile(entry, stream);
                         stream.Seek(0, SeekOrigin.Begin);
