@@ -373,7 +373,7 @@ namespace Domino
         protected override void WriteContent(XmlWriter w)
         {
             XmlReadWrite.WriteAttributeString(w, "database", DatabaseScheme);
-			XmlReadWrite.WriteAttributeString(w, "frequency", (object)ClockFrequency);
+			XmlReadWrite.WriteAttributeString(w, "frequency", ClockFrequency);
             
 			foreach (var res in Resources.Values)
             {

@@ -21,7 +21,7 @@ namespace Domino
 
             public static string VersionInfo()
             {
-                return string.Format("version.info.xml");
+                return "version.info.xml";
             }
 
             public static string WorkplaceConfig(string id)

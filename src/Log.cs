@@ -23,7 +23,6 @@ namespace Domino
 				Mutex = new Mutex(false, string.Format("Domino.Workplace.Log.{0}.Mutex", name));
 				Mutex.WaitOne();
 				Directory.CreateDirectory(LogDir);
-				FileInfo log_file_info = new FileInfo(LogFile);
 				if (File.Exists(LogFile))
 				{
 					if (new FileInfo(LogFile).Length > MaxFileLenght)

@@ -193,7 +193,6 @@ namespace Domino
 			string old_file_name = string.Format("{0} {1}.full.zip", ProductID.ToUpper(), created.ToString("yyyy-MM-dd HH-mm"));
 			string old_file_path = Path.Combine(
 				LOCATION.DIRECTORY.OLD_PRODUCTS, ProductID, ID.Major.ToString() + "." + ID.Minor.ToString(), old_file_name);
-			string file_name = LOCATION.FILE_NAME.PRODUCT_RELEASE(ProductID, ID);
 			string file_path = LOCATION.FILE.PRODUCT_RELEASE(ProductID, ID);
 			try
 			{

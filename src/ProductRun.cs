@@ -112,9 +112,6 @@ namespace Domino
 		/// </summary>
 		private static Process run_domino8_project(string product_id, Version version_id, Uri database_id, bool prj_edit) 
 		{
-			ProductInfo product_info = new ProductInfo(product_id);
-			string draft_folder = Workplace.DIRECTORY.PRODUCT_VERSION(product_id, version_id);
-			string new_draft_folder = LOCATION.DIRECTORY.PRODUCT_VERSION(product_id, version_id);
 			VersionInfo source_info = LOCATION.GET.VersionInfo(product_id, version_id);
 			// каталоги проекта
 			string nodes_folder = LOCATION.DIRECTORY.PROJECTS(product_id, version_id); // каталоги проекта
@@ -166,7 +163,6 @@ namespace Domino
 			string new_draft_folder = LOCATION.DIRECTORY.PRODUCT_VERSION(product_id, version_id);
 			string draft_folder = Workplace.DIRECTORY.PRODUCT_VERSION(product_id, version_id);
 			DIRECTORY.UpdateDirectory(new_draft_folder, draft_folder, null, null);
-			ProductInfo product_info = new ProductInfo(product_id);
 			VersionInfo draf_info = LOCATION.GET.VersionInfo(product_id, version_id);
 			string exe_folder = Path.Combine(draft_folder, "bin");
 			WriteHaspIni(exe_folder);
@@ -354,10 +350,8 @@ namespace Domino
 		}
 		public string ArgValue(string name, string def_value = null)
 		{
-			string value;
-			try { value = Args.First(a => a.Name == name.ToLower()).Value; }
-			catch { value = def_value;  }
-			return value;
+			try { return Args.First(a => a.Name == name.ToLower()).Value; }
+			catch { return def_value; }
 		}
 		public bool ArgExist(string name)
 		{
@@ -365,10 +359,8 @@ namespace Domino
 		}
 		public ArgInfo Arg(string name)
 		{
-			ArgInfo arg;
-			try { arg = Args.First(a => a.Name == name.ToLower()); }
-			catch { arg = null; }
-			return arg;
+			try { return Args.First(a => a.Name == name.ToLower()); }
+			catch { return null; }
 		}
 	}
 	#endregion CLASSES

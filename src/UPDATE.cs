@@ -29,7 +29,6 @@ namespace Domino
 
 			Workplace.Run.ExtractRelease(product_id, version_id, false);
 			string VersionRoorDirectory=Workplace.DIRECTORY.PRODUCT_VERSION(product_id, version_id);
-			VersionInfo vi1=new VersionInfo(VersionRoorDirectory);
 			if (version_id.Major==7)
 			{
 				AdaptingDomino77AfterInstallation(VersionRoorDirectory);

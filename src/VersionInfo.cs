@@ -11,7 +11,7 @@ namespace Domino
 		private const string PRODUCT_ID="product";
 		private const string ORACLE_INSTATNT_CLIENT="oracle_instatnt_client";
 
-		public new static string GetFileName()
+		public static string GetFileName()
 		{
 			return "version.info.xml";
 		}

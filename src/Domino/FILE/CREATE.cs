@@ -228,8 +228,6 @@ namespace Domino
 			{
 				DIRECTORY.WriteLine(output, "Создание проектных контейнеров ...");
 				
-				string release_folder = LOCATION.DIRECTORY.PROJECTS(product_id, project_version_id);
-					
 				Dictionary<string, string> result = new Dictionary<string, string>();
 					
 				string project_root = null;

@@ -180,7 +180,6 @@ namespace Domino
 		
 		public FormDefaults Form(string id)
 		{
-			string key = id.ToLower();
 			FormDefaults result;
 			if (forms.TryGetValue(id, out result))
 				return result;
