@@ -13,7 +13,7 @@ namespace Domino
 		private string LogFile = null;
 		private string LogDir = null;
 		private Mutex Mutex = null;
-		private const int MaxFileLenght = 100000;  // максимальная длина файла, при превышении которой он копируется во "*.bak"
+		private const int MaxFileLength = 100000;  // максимальная длина файла, при превышении которой он копируется во "*.bak"
 		private Log(string name)
 		{
 			LogDir = Path.Combine(Workplace.Root, "log");
@@ -25,7 +25,7 @@ namespace Domino
 				Directory.CreateDirectory(LogDir);
 				if (File.Exists(LogFile))
 				{
-					if (new FileInfo(LogFile).Length > MaxFileLenght)
+					if (new FileInfo(LogFile).Length > MaxFileLength)
 					{
 						string log_back_file = Path.Combine(LogDir, name + ".bak");
 						File.Copy(LogFile, log_back_file, true);

@@ -134,15 +134,15 @@ namespace Domino
 			string new_draft_folder = LOCATION.DIRECTORY.PRODUCT_VERSION(product_id, version_id);
 			string draft_folder = Workplace.DIRECTORY.PRODUCT_VERSION(product_id, version_id);
 			DIRECTORY.UpdateDirectory(new_draft_folder, draft_folder, (string name) => name != "project", null);
-			VersionInfo draf_info = LOCATION.GET.VersionInfo(product_id, version_id);
+			VersionInfo draft_info = LOCATION.GET.VersionInfo(product_id, version_id);
 			
 			string domino_folder = Path.Combine(draft_folder, "bin");
 			if (!Directory.Exists(domino_folder))
 			{
-				if (!VERSION.IS_RELEASE(draf_info.DominoVersionID))
-					throw new Exception(string.Format("Для макета \"{0}.{1}\" задана версия домино \"{2}\", которая не является окончательным релизом", product_id, version_id, draf_info.DominoVersionID));
-				UPDATE.InstallRelease(".domino", draf_info.DominoVersionID);
-				domino_folder = Workplace.DIRECTORY.DOMINO_VERSION_BIN(draf_info.DominoVersionID);
+				if (!VERSION.IS_RELEASE(draft_info.DominoVersionID))
+					throw new Exception(string.Format("Для макета \"{0}.{1}\" задана версия домино \"{2}\", которая не является окончательным релизом", product_id, version_id, draft_info.DominoVersionID));
+				UPDATE.InstallRelease(".domino", draft_info.DominoVersionID);
+				domino_folder = Workplace.DIRECTORY.DOMINO_VERSION_BIN(draft_info.DominoVersionID);
 			}
 			string nodes_folder = Path.Combine(new_draft_folder, "project");
 			string project_folder = Path.Combine(nodes_folder, product_id);
@@ -163,7 +163,7 @@ namespace Domino
 			string new_draft_folder = LOCATION.DIRECTORY.PRODUCT_VERSION(product_id, version_id);
 			string draft_folder = Workplace.DIRECTORY.PRODUCT_VERSION(product_id, version_id);
 			DIRECTORY.UpdateDirectory(new_draft_folder, draft_folder, null, null);
-			VersionInfo draf_info = LOCATION.GET.VersionInfo(product_id, version_id);
+			VersionInfo draft_info = LOCATION.GET.VersionInfo(product_id, version_id);
 			string exe_folder = Path.Combine(draft_folder, "bin");
 			WriteHaspIni(exe_folder);
 			WriteSft(exe_folder);

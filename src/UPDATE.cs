@@ -28,10 +28,10 @@ namespace Domino
 				return false;
 
 			Workplace.Run.ExtractRelease(product_id, version_id, false);
-			string VersionRoorDirectory=Workplace.DIRECTORY.PRODUCT_VERSION(product_id, version_id);
+			string version_root_directory=Workplace.DIRECTORY.PRODUCT_VERSION(product_id, version_id);
 			if (version_id.Major==7)
 			{
-				AdaptingDomino77AfterInstallation(VersionRoorDirectory);
+				AdaptingDomino77AfterInstallation(version_root_directory);
 			}
 
 			Workplace.Run.FixProductInstallation(product_id, version_id);

@@ -31,7 +31,7 @@ namespace Domino
         {
             this.FileName = filename.ToLower();
             this.File = new FileInfo(Path.Combine(directory, filename));
-            if(File.Exists == false) ExtractFileFormSource(source);
+            if(File.Exists == false) ExtractFileFromSource(source);
             this.Read_From_File(this.File.FullName, false);
         }
 
@@ -43,7 +43,7 @@ namespace Domino
             }
         }
 
-        private void ExtractFileFormSource(string source)
+        private void ExtractFileFromSource(string source)
         {
             if (Path.GetExtension(source).ToLower() != ".zip")
             {

@@ -63,7 +63,7 @@ namespace Domino
             Read_From_File(file.FullName, false);
         }
 
-        protected void Read_From_File(string file, bool exeption = false)
+        protected void Read_From_File(string file, bool throw_exception = false)
         {
             try
             {
@@ -79,7 +79,7 @@ namespace Domino
             }
             catch (Exception e) 
             {
-                if (exeption) throw e;
+                if (throw_exception) throw e;
             }
         }
 

@@ -180,7 +180,7 @@ namespace Domino
 		}
 		#endregion
 		
-		#region Créate or extract zip file
+		#region Create or extract zip file
 		public static void CreateZipFile(string file, string directory)
 		{
 			File.Delete(file);
