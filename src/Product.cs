@@ -161,7 +161,7 @@ namespace Domino
 			foreach (string comment in comments)
 			{
 				if (!string.IsNullOrWhiteSpace(comment)) 
-					this.Changes.Add("change", FullName , comment);
+					this.Changes.Add(Protocol.CHANGE, FullName , comment);
 			}
 			Changes.Save();
 		}
@@ -188,7 +188,7 @@ namespace Domino
 		{
 			if (!VERSION.IS_RELEASE(ID))
 				return;
-			PublicateInfo = new Protocol.Record("publicate", FullName);
+			PublicateInfo = new Protocol.Record(Protocol.PUBLICATE, FullName);
 			DateTime created = DateTime.Now;
 			string old_file_name = string.Format("{0} {1}.full.zip", ProductID.ToUpper(), created.ToString("yyyy-MM-dd HH-mm"));
 			string old_file_path = Path.Combine(
