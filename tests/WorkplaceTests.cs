@@ -91,12 +91,12 @@ namespace Domino.Tests
         [Fact]
         public void LogWritesAndMovesToBak()
         {
-            Log.Create("joblog").WriteLine("строка {0}", 1);
-            string shown = Storage.Shown(() => Log.Create("joblog").Show("показ {0}", 2));
+            Log.Create("testlog").WriteLine("строка {0}", 1);
+            string shown = Storage.Shown(() => Log.Create("testlog").Show("показ {0}", 2));
             Storage.Write("home/Domino/Workplace/log/big.log", new string('x', 100001));
             Log.Create("big");
 
-            string log = File.ReadAllText(Path.Combine(Workplace.Root, "log", "joblog.log"));
+            string log = File.ReadAllText(Path.Combine(Workplace.Root, "log", "testlog.log"));
             Assert.Contains("строка 1", log);
             Assert.Contains("показ 2", log);
             Assert.Contains(Process.GetCurrentProcess().ProcessName, shown);
