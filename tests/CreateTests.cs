@@ -47,7 +47,7 @@ namespace Domino.Tests
                 Assert.Contains("project/rel/main.prj", names);
                 Assert.Contains("bin/domino8.exe", names);
                 Assert.DoesNotContain("bin/old.sft", names);
-                Assert.DoesNotContain("bin/hethasp.ini", names);
+                Assert.DoesNotContain("bin/nethasp.ini", names);
                 Assert.DoesNotContain("bin/tnsnames.ora", names);
             }
             Assert.Equal(new Version(8, 1, 1, 1), CREATE.CreateNextRelease("rel", draft, "второй"));

@@ -28,7 +28,7 @@ namespace Domino.Tests
             Write("storage/company/comp/sft/comp.sft", "sft");
             string bin = "storage/products/.domino/" + DominoRelease + "/bin/";
             Program(bin + "domino8.exe");
-            foreach (string f in new[] { "old.sft", "hethasp.ini", "tnsnames.ora" }) Write(bin + f, f);
+            foreach (string f in new[] { "old.sft", "nethasp.ini", "tnsnames.ora" }) Write(bin + f, f);
             DIRECTORY.CreateZipFile(LOCATION.FILE.PRODUCT_RELEASE(".domino", DominoRelease), At("storage/products/.domino/" + DominoRelease));
         }
 

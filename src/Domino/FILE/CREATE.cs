@@ -55,12 +55,12 @@ namespace Domino
 			DIRECTORY.CopyDirectory(Path.Combine(product_folder, "bin"), Path.Combine(build_folder, "bin"));
 		}
 		
-		/// <summary>Фильтр файлов Домино, помещаемых в дистибутив - не копирует *.sft, hethasp.ini, tnsnames.ora</summary>
+		/// <summary>Фильтр файлов Домино, помещаемых в дистибутив - не копирует *.sft, nethasp.ini, tnsnames.ora</summary>
 		private static bool release_bin_filter(string file_name)
 		{
 			switch (file_name)
 			{
-				case "hethasp.ini":
+				case "nethasp.ini":
 				case "tnsnames.ora":
 					return false;
 			}
