@@ -22,7 +22,7 @@ namespace Domino
 					file.WriteLine("[NH_COMMON]");
 					file.WriteLine("NH_IPX = Disabled");
 					file.WriteLine("NH_NETBIOS = Disabled");
-					file.WriteLine("H_TCPIP = Enabled");
+					file.WriteLine("NH_TCPIP = Enabled");
 					file.WriteLine("[NH_TCPIP]");
 					file.WriteLine("NH_SERVER_ADDR = " + hasp.Host);
 					file.WriteLine("NH_TCPIP_METHOD = " + hasp.Scheme);
