@@ -461,8 +461,7 @@ namespace Domino
         public static IEnumerable<Product> GetProducts()
         {
             List<Product> rs = new List<Product>();
-            var ns = GetProductNames();
-            foreach (var n in ns) { rs.Add(GetProduct(n)); }
+            foreach (var n in GetProductNames()) { rs.Add(GetProduct(n)); }
             return rs;
         }
         public static string[] GetProductNames()
