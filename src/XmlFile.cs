@@ -79,8 +79,8 @@ namespace Domino
 
         public void Save()
         {
-            ModifyTime = GetModifyTime();
             this.Write_To_File(this.File.FullName);
+            ModifyTime = GetModifyTime();
         }
 
         public void Save(string directory)

@@ -165,7 +165,10 @@ namespace Domino
                     w.Close();
                 }
             }
-            catch {}
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("Ошибка записи {0} : {1}", this.Header, e.Message), e);
+            }
         }
 
         protected void Write_To_File(string file)

@@ -41,6 +41,7 @@ namespace Domino.Tests
             resources.AddResource(new ResourceInfo(ResourceType.Server, null, new Uri("http://srv/")));
             resources.AddResource(new ResourceInfo(ResourceType.Host, "Main", new Uri("tcp://host1/")));
             resources.Save();
+            Assert.False(resources.TryUpdate());
             Storage.Write("storage/company/res/Exchange/node1/resources.xml", "<resources><resource type=\"hasp\" uri=\"udp://node-hasp/\" /></resources>");
             Storage.Write("storage/company/res/Exchange/node2/init.xml", "<init />");
 
