@@ -73,7 +73,7 @@ namespace Domino.Tests
             Assert.Equal(new Version(8, 1), read.Product(config, "p1").VersionID);
             using (Form form = new Form())
             {
-                read.Form("main").SetSize(form);
+                read.Form("Main").SetSize(form);
                 Assert.Equal(new Size(300, 200), form.Size);
             }
         }

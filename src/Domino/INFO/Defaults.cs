@@ -123,7 +123,7 @@ namespace Domino
 	{
 		public string ConfigID = null;
 		SortedSet<ProductDefaults> products = new SortedSet<ProductDefaults> (new ProductDefaultsComparer());
-		SortedList<string, FormDefaults> forms = new SortedList<string, FormDefaults>();
+		SortedList<string, FormDefaults> forms = new SortedList<string, FormDefaults>(StringComparer.OrdinalIgnoreCase);
 		
 		public Defaults() : base(Path.Combine(CONST.WORKPLACE_PATH, "defaults"), "defaults.xml", "defaults")
 		{
