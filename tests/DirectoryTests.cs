@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using Xunit;
 
@@ -14,6 +16,7 @@ namespace Domino.Tests
             Storage.Write("dir/src/new.txt", "src");
             Storage.Write("dir/src/sub/old.txt", "src");
             Storage.Write("dir/dest/sub/old.txt", "dest");
+            Storage.Write("dir/dest/empty.txt", "");
             File.SetLastWriteTime(Path.Combine(src, "sub", "old.txt"), DateTime.Now.AddHours(-1));
 
             DIRECTORY.UpdateDirectory(src, dest);
@@ -28,6 +31,14 @@ namespace Domino.Tests
             Func<string, string[]> files = d => Directory.GetFiles(d, "*", SearchOption.AllDirectories)
                 .Select(f => f.Substring(d.Length) + "=" + File.ReadAllText(f)).OrderBy(f => f).ToArray();
             Assert.Equal(files(dest), files(copy));
+
+            List<string> added = new List<string>();
+            using (ZipStorer zip_storer = ZipStorer.Create(Storage.At("dir/out.zip"), ""))
+                DIRECTORY.CopyDirectory(dest, "", zip_storer, null, added.Add);
+            Assert.Contains(Path.Combine("sub", "old.txt"), added);
+
+            Storage.Write("names/log.catalog.txt", "");
+            Assert.Equal(new[] { "catalog" }, DIRECTORY.GetFileNames(Storage.At("names"), "log", "txt"));
         }
     }
 }

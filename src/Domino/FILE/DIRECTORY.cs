@@ -173,7 +173,7 @@ namespace Domino
 		/// <summary>Копирует и поддиректории</summary>
 		public static void CopyDirectory(string src, string zip_name, ZipStorer zip, Func<string, bool> file_filter = null, Output output = null)
 		{
-			CopyFiles(src, zip_name, zip, file_filter, null);
+			CopyFiles(src, zip_name, zip, file_filter, output);
 
 			foreach (string folder in Directory.GetDirectories(src)) 
 				CopyDirectory(folder, Path.Combine(zip_name, Path.GetFileName(folder)), zip, null, output);
@@ -199,7 +199,7 @@ namespace Domino
 			{
 				foreach (var item in zip.ReadCentralDir())
 				{
-					if (item.FileSize != 0)
+					if (!item.FilenameInZip.EndsWith("/"))
 					{
 						string target = Path.Combine(directory, item.FilenameInZip);
 						if (!Path.GetFullPath(target).StartsWith(root, StringComparison.OrdinalIgnoreCase))
@@ -223,14 +223,14 @@ namespace Domino
 		public static string ExtractNameFromFile(string file, string prefix, string postfix)
 		{
 			string file_name = Path.GetFileName(file).ToLower();
-			string temp = file_name.Replace(prefix, string.Empty);
-			return temp.Replace(postfix, string.Empty);
+			string temp = file_name.StartsWith(prefix) ? file_name.Substring(prefix.Length) : file_name;
+			return temp.EndsWith(postfix) ? temp.Substring(0, temp.Length - postfix.Length) : temp;
 		}
 		
 		public static string ExtractNameFromFile(string file, string postfix)
 		{
 			string file_name = Path.GetFileName(file).ToLower();
-			return file_name.Replace(postfix, string.Empty);
+			return file_name.EndsWith(postfix) ? file_name.Substring(0, file_name.Length - postfix.Length) : file_name;
 		}
 		
 		public static List<string> GetFileNames(string path, string postfix)
