@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -21,14 +22,14 @@ namespace Domino.Tests
         [Fact]
         public void DraftFromProject()
         {
-            Project("dprj");
+            Project("project");
 
-            Version draft = CREATE.CreateDraft("dprj", new Version(8, 2, 1), "");
+            Version draft = CREATE.CreateDraft("project", new Version(8, 2, 1), "");
 
-            string folder = LOCATION.DIRECTORY.PRODUCT_VERSION("dprj", draft);
-            Assert.True(File.Exists(Path.Combine(folder, "project", "dprj", "containers.xml")));
-            Assert.True(File.Exists(Path.Combine(folder, "project", "nodedprj", "node.prj")));
-            Assert.False(Directory.Exists(Path.Combine(folder, "project", "missingdprj")));
+            string folder = LOCATION.DIRECTORY.PRODUCT_VERSION("project", draft);
+            Assert.True(File.Exists(Path.Combine(folder, "project", "project", "containers.xml")));
+            Assert.True(File.Exists(Path.Combine(folder, "project", "nodeproject", "node.prj")));
+            Assert.False(Directory.Exists(Path.Combine(folder, "project", "missingproject")));
             Assert.Equal(draft, new VersionInfo(folder).ID);
         }
 
@@ -100,6 +101,9 @@ namespace Domino.Tests
             Assert.Equal("local", File.ReadAllText(Path.Combine(shared, "b.txt")));
             Assert.True(File.Exists(Path.Combine(local, "project", "sync", "main.prj")));
             Assert.False(Directory.Exists(Path.Combine(shared, "source")));
+            List<string> lines = new List<string>();
+            CREATE.CreateNextRelease("sync", draft, "", lines.Add);
+            Assert.Contains("Синхронизация завершена.", lines);
         }
     }
 }

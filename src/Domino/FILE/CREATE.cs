@@ -250,7 +250,7 @@ namespace Domino
 								string project_name = Path.GetFileName(project_full_name);
 								
 								result.Add(project_name, project_full_name);
-								project_root = project_full_name.Replace(project_name, string.Empty);
+								project_root = project_full_name.Substring(0, project_full_name.Length - project_name.Length);
 
 								break;
 								
@@ -338,7 +338,7 @@ namespace Domino
 			else if (VERSION.IS_DRAFT(version))
 			{
 				// Перед сборкой релиза из макета выполняем синхронизацию
-				SyncDevelopingDraft(product_id, version);
+				SyncDevelopingDraft(product_id, version, output);
 				
 				release_id = draft_to_release(product_id, version, comment, output);
 			}
