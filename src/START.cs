@@ -33,7 +33,7 @@ namespace Domino
 
 			ProgramName=Path.GetFileName(Application.ExecutablePath).ToLower();
 
-			if (ArgExist(OPTION_NAME.PRODUCT))
+			if (!string.IsNullOrWhiteSpace(ArgValue(OPTION_NAME.PRODUCT)))
 				ProductID=ArgValue(OPTION_NAME.PRODUCT);
 		}
 

@@ -84,21 +84,32 @@ namespace Domino.Tests
             Assert.StartsWith("WebForm: ", shown);
         }
 
-        [Fact]
-        public void ExampleKnowsStart()
+        static string Example(string exe, string args)
         {
-            Storage.Draft("st", new Version(8, 6, 1));
-            ProcessStartInfo info = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "example.exe"),
-                "product=st version=8.6.1 uri=" + Workplace.Uri + " company=comp") { UseShellExecute = false, RedirectStandardOutput = true };
-
+            ProcessStartInfo info = new ProcessStartInfo(exe, args) { UseShellExecute = false, RedirectStandardOutput = true };
             using (Process p = Process.Start(info))
             {
                 string output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
                 Assert.Equal(0, p.ExitCode);
-                Assert.Contains("Продукт: st\nВерсия: 8.6.1\nРабочая версия: 8.6.1.0\n", output);
-                Assert.Contains("Релиз: 8.6.1.0", output);
+                return output;
             }
+        }
+
+        [Fact]
+        public void ExampleKnowsStart()
+        {
+            Storage.Draft("st", new Version(8, 6, 1));
+
+            string output = Example(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "example.exe"), "product=st version=8.6.1 uri=" + Workplace.Uri + " company=comp");
+
+            Assert.Contains("Продукт: st\nВерсия: 8.6.1\nРабочая версия: 8.6.1.0\n", output);
+            Assert.Contains("Релиз: 8.6.1.0", output);
+            string bin = Storage.At("storage/products/st/8.6.1/bin");
+            Directory.CreateDirectory(bin);
+            foreach (string f in new[] { "example.exe", "Domino.dll" })
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, f), Path.Combine(bin, f));
+            Assert.Contains("Продукт: st\n", Example(Path.Combine(bin, "example.exe"), "product= version=8.6.1"));
         }
     }
 }
