@@ -107,7 +107,7 @@ namespace Domino
         private const string attrVERSIONS="versions";
         private const string attrDATABASE="database";
 
-        private SortedList<string, WorkplaceConfigProductInfo> products=new SortedList<string, WorkplaceConfigProductInfo>();
+        private SortedList<string, WorkplaceConfigProductInfo> products=new SortedList<string, WorkplaceConfigProductInfo>(StringComparer.OrdinalIgnoreCase);
         public HashSet<Option> Options=new HashSet<Option>();
         public string ID { get; }=string.Empty;
         public string Name { get; set; }=string.Empty;
@@ -207,6 +207,7 @@ namespace Domino
         {
             products.Clear();
             Resources.Clear();
+            Options.Clear();
             Name=string.Empty;
         }
 
