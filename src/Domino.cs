@@ -420,7 +420,7 @@ namespace Domino
         {
             try
             {
-                Key.OpenSubKey(product_id, true).SetValue(Product.STARTUP_VERSION, version.ToString());
+                using (Microsoft.Win32.RegistryKey key = Key.OpenSubKey(product_id, true)) key.SetValue(Product.STARTUP_VERSION, version.ToString());
             }
             catch
             {
@@ -430,7 +430,7 @@ namespace Domino
         {
             try
             {
-                Key.OpenSubKey(product_id, true).SetValue(Product.WORKING_VERSION, version.ToString());
+                using (Microsoft.Win32.RegistryKey key = Key.OpenSubKey(product_id, true)) key.SetValue(Product.WORKING_VERSION, version.ToString());
             }
             catch
             {
@@ -440,7 +440,7 @@ namespace Domino
         {
             try
             {
-                return new Version(Key.OpenSubKey(product_id).GetValue(Product.CONFIG_VERSION).ToString());
+                using (Microsoft.Win32.RegistryKey key = Key.OpenSubKey(product_id)) return new Version(key.GetValue(Product.CONFIG_VERSION).ToString());
             }
             catch
             {
@@ -451,7 +451,7 @@ namespace Domino
         {
             try
             {
-                return new Version(Key.OpenSubKey(product_id).GetValue(Product.WORKING_VERSION).ToString());
+                using (Microsoft.Win32.RegistryKey key = Key.OpenSubKey(product_id)) return new Version(key.GetValue(Product.WORKING_VERSION).ToString());
             }
             catch
             {
