@@ -208,9 +208,9 @@ namespace Domino
 		{
 			HtmlWriter w = new HtmlWriter();
 			w.WriteLine("<table>");
-			w.WriteLine("<tr><tc>{0}</tc><tc>{1}</tc></tr>", "Продукт", ProductID);
-			w.WriteLine("<tr><tc>{0}</tc><tc>{1}</tc></tr>", "Версия", ID);
-			if (ChangeInfo != null) w.WriteLine("<tr><tc>{0}</tc><tc>{1}</tc></tr>", "Дата последнего изменения", ChangeInfo.Date);
+			w.WriteLine("<tr><td>{0}</td><td>{1}</td></tr>", "Продукт", ProductID);
+			w.WriteLine("<tr><td>{0}</td><td>{1}</td></tr>", "Версия", ID);
+			if (ChangeInfo != null) w.WriteLine("<tr><td>{0}</td><td>{1}</td></tr>", "Дата последнего изменения", ChangeInfo.Date);
 			w.WriteLine("</table>");
 			if (!Changes.Empty)
 			{
