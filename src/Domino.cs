@@ -422,8 +422,9 @@ namespace Domino
             {
                 using (Microsoft.Win32.RegistryKey key = Key.OpenSubKey(product_id, true)) key.SetValue(Product.STARTUP_VERSION, version.ToString());
             }
-            catch
+            catch (Exception e)
             {
+                throw new Exception(string.Format("Запись версии {0} : {1}", product_id, e.Message), e);
             }
         }
         public static void SetWorkingVersion(string product_id, Version version)
@@ -432,8 +433,9 @@ namespace Domino
             {
                 using (Microsoft.Win32.RegistryKey key = Key.OpenSubKey(product_id, true)) key.SetValue(Product.WORKING_VERSION, version.ToString());
             }
-            catch
+            catch (Exception e)
             {
+                throw new Exception(string.Format("Запись версии {0} : {1}", product_id, e.Message), e);
             }
         }
         public static Version GetConfigVersion(string product_id)

@@ -29,6 +29,7 @@ namespace Domino.Tests
             Assert.Equal("a b", p.StartInfo.Arguments);
             Assert.Equal(release, WorkingConfig.GetProduct("wc").StartupVersion);
             Assert.Null(WorkingConfig.Run("unknown"));
+            Assert.Throws<Exception>(() => WorkingConfig.SetWorkingVersion("unknown", release));
         }
 
         [Fact]
