@@ -224,7 +224,7 @@ namespace Domino
 		{
 			string file_name = Path.GetFileName(file).ToLower();
 			string temp = file_name.StartsWith(prefix) ? file_name.Substring(prefix.Length) : file_name;
-			return temp.EndsWith(postfix) ? temp.Substring(0, temp.Length - postfix.Length) : temp;
+			return ExtractNameFromFile(temp, postfix);
 		}
 		
 		public static string ExtractNameFromFile(string file, string postfix)
